@@ -60,9 +60,13 @@ namespace WebCacheHelper
 			set
 			{
 				// Interval-based values are stored with no expiry and NotRemovable priority so the
-				// cache does not drop them between timer ticks.
+				// cache does not drop them between timer ticks. The old entry is removed first, as
+				// Mono's cache throws when a NotRemovable entry is inserted again under its key.
 				if (IsIntervalBased)
+				{
+					HttpRuntime.Cache.Remove(Name);
 					HttpRuntime.Cache.Insert(Name, value, null, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
+				}
 
 				else
 					HttpRuntime.Cache.Insert(Name, value, null, AbsoluteExpiration, SlidingExpiration, CacheItemPriority.Normal, null);

@@ -91,6 +91,20 @@ namespace WebCacheHelper.Tests
 		}
 
 		[Fact]
+		public void IntervalCacheRefreshesFromFactory()
+		{
+			int n = 0;
+			var cache = new Cache<int>(TimeSpan.FromMilliseconds(200), () => ++n);
+			Assert.Equal(1, cache.Value);
+			Assert.True(Within(() => cache.Value > 1));
+			var named = new Cache<string>(Guid.NewGuid().ToString(), TimeSpan.FromMilliseconds(200), null);
+			named.Value = "a";
+			named.Value = "b";
+			Thread.Sleep(500);
+			Assert.Equal("b", named.Value);
+		}
+
+		[Fact]
 		public void FileCacheReadsChangedFile()
 		{
 			string path = Path.GetTempFileName();
