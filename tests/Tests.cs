@@ -105,6 +105,14 @@ namespace WebCacheHelper.Tests
 		}
 
 		[Fact]
+		public void FileCacheMapsPath()
+		{
+			string root;
+			Host host = Host.Create(out root);
+			Assert.Equal(Path.Combine(root, "file.txt"), host.Run(() => FileCache.MapPath("~/file.txt")));
+		}
+
+		[Fact]
 		public void FileCacheReadsChangedFile()
 		{
 			string path = Path.GetTempFileName();
@@ -112,6 +120,15 @@ namespace WebCacheHelper.Tests
 			Assert.Equal("one", FileCache.ReadAllText(path));
 			File.WriteAllText(path, "second");
 			Assert.True(Within(() => FileCache.ReadAllText(path) == "second"));
+		}
+
+		[Fact]
+		public void FileCacheReadsRelativeFile()
+		{
+			string root;
+			Host host = Host.Create(out root);
+			File.WriteAllText(Path.Combine(root, "file.txt"), "text");
+			Assert.Equal("text", host.Run(() => FileCache.ReadAllTextRelative("~/file.txt")));
 		}
 
 		[Fact]
