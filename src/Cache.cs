@@ -30,20 +30,24 @@ namespace WebCacheHelper
 			{
 				// The factory runs on the first read only; after that IntervalTimer is set and the
 				// stored value is returned. A named instance built without a factory skips this
-				// and behaves as a plain cache read.
-				bool hasValueFactory = IsIntervalBased && IntervalTimer == null && ValueFactory != null;
-				if (hasValueFactory)
+				// and behaves as a plain cache read. The lock lets one of several concurrent first
+				// reads run the factory and start the timer; the others read the stored value.
+				lock (this.IntervalLock)
 				{
-					// The value is stored before the timer starts, so the first tick replaces an
-					// existing entry rather than filling an empty one.
-					T valueFactoryValue = ValueFactory();
-					this.Value = valueFactoryValue;
-					var setNewValueTimerCallback = new TimerCallback(SetNewValue);
-					// Due time and period are both IntervalExpiration, so with a one-minute
-					// interval the factory runs again at one minute, two minutes and so on, on a
-					// thread-pool thread.
-					IntervalTimer = new Timer(setNewValueTimerCallback, null, IntervalExpiration, IntervalExpiration);
-					return valueFactoryValue;
+					bool hasValueFactory = IsIntervalBased && IntervalTimer == null && ValueFactory != null;
+					if (hasValueFactory)
+					{
+						// The value is stored before the timer starts, so the first tick replaces an
+						// existing entry rather than filling an empty one.
+						T valueFactoryValue = ValueFactory();
+						this.Value = valueFactoryValue;
+						var setNewValueTimerCallback = new TimerCallback(SetNewValue);
+						// Due time and period are both IntervalExpiration, so with a one-minute
+						// interval the factory runs again at one minute, two minutes and so on, on a
+						// thread-pool thread.
+						IntervalTimer = new Timer(setNewValueTimerCallback, null, IntervalExpiration, IntervalExpiration);
+						return valueFactoryValue;
+					}
 				}
 
 				object o = HttpRuntime.Cache[Name];
@@ -61,11 +65,16 @@ namespace WebCacheHelper
 			{
 				// Interval-based values are stored with no expiry and NotRemovable priority so the
 				// cache does not drop them between timer ticks. The old entry is removed first, as
-				// Mono's cache throws when a NotRemovable entry is inserted again under its key.
+				// Mono's cache throws when a NotRemovable entry is inserted again under its key. The
+				// lock keeps concurrent sets of this instance from inserting between a remove and
+				// an insert.
 				if (IsIntervalBased)
 				{
-					HttpRuntime.Cache.Remove(Name);
-					HttpRuntime.Cache.Insert(Name, value, null, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
+					lock (this.IntervalLock)
+					{
+						HttpRuntime.Cache.Remove(Name);
+						HttpRuntime.Cache.Insert(Name, value, null, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
+					}
 				}
 
 				else
@@ -106,6 +115,12 @@ namespace WebCacheHelper
 		///   Manages worker threads that execute the <see cref="SetNewValue"/> method at certain intervals.
 		/// </summary>
 		private Timer IntervalTimer;
+
+		/// <summary>
+		///   Guards the first read and the sets of an interval-based value, so that one
+		///   <see cref="IntervalTimer"/> is started and the entry is inserted once at a time.
+		/// </summary>
+		private readonly object IntervalLock = new object();
 
 		/// <summary>
 		///   Initializes a new instance of the <see cref="Cache&lt;T&gt;"/> class to be accessed in
@@ -241,8 +256,15 @@ namespace WebCacheHelper
 		private void SetNewValue(object stateInfo)
 		{
 			// Runs on a timer thread, so it goes through the Value setter and HttpRuntime.Cache
-			// rather than depending on a request context.
-			this.Value = ValueFactory();
+			// rather than depending on a request context. An exception here would end the process,
+			// so a factory that throws leaves the last value in place until the next tick.
+			try
+			{
+				this.Value = ValueFactory();
+			}
+			catch
+			{
+			}
 		}
 	}
 }

@@ -97,6 +97,11 @@ namespace WebCacheHelper.Tests
 			var cache = new Cache<int>(TimeSpan.FromMilliseconds(200), () => ++n);
 			Assert.Equal(1, cache.Value);
 			Assert.True(Within(() => cache.Value > 1));
+			// A tick whose factory throws keeps the last value, and the next tick refreshes it.
+			int m = 0;
+			var failing = new Cache<int>(TimeSpan.FromMilliseconds(200), () => ++m == 2 ? throw new InvalidOperationException() : m);
+			Assert.Equal(1, failing.Value);
+			Assert.True(Within(() => failing.Value == 3));
 			var named = new Cache<string>(Guid.NewGuid().ToString(), TimeSpan.FromMilliseconds(200), null);
 			named.Value = "a";
 			named.Value = "b";
