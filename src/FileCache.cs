@@ -63,7 +63,16 @@ namespace WebCacheHelper
 				// The dependency is created before the file is read, so a change made during the
 				// read still evicts the entry.
 				CacheDependency cacheDependency = new CacheDependency(path);
-				result = File.ReadAllText(path);
+				try
+				{
+					result = File.ReadAllText(path);
+				}
+				catch
+				{
+					// A file that can't be read is not cached, so its dependency is released.
+					cacheDependency.Dispose();
+					throw;
+				}
 				// Low priority lets cached file contents be evicted before most other entries
 				// under memory pressure.
 				HttpRuntime.Cache.Insert(key, result, cacheDependency, Cache.NoAbsoluteExpiration, FileCache.Duration, CacheItemPriority.Low, null);
