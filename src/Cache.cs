@@ -34,8 +34,7 @@ namespace WebCacheHelper
 				// reads run the factory and start the timer; the others read the stored value.
 				lock (this.IntervalLock)
 				{
-					bool hasValueFactory = IsIntervalBased && IntervalTimer == null && ValueFactory != null;
-					if (hasValueFactory)
+					if (IsIntervalBased && IntervalTimer == null && ValueFactory != null)
 					{
 						// The value is stored before the timer starts, so the first tick replaces an
 						// existing entry rather than filling an empty one.
@@ -54,8 +53,7 @@ namespace WebCacheHelper
 				// A missing key gives null, and null is never "is T", so an absent or expired
 				// entry reads as default(T). An entry of another type under the same name also
 				// reads as default(T).
-				bool hasCachedValue = (o is T);
-				if (hasCachedValue)
+				if (o is T)
 					return (T)o;
 
 				return default(T);
