@@ -40,11 +40,10 @@ namespace WebCacheHelper
 						// existing entry rather than filling an empty one.
 						T valueFactoryValue = ValueFactory();
 						this.Value = valueFactoryValue;
-						var setNewValueTimerCallback = new TimerCallback(SetNewValue);
 						// Due time and period are both IntervalExpiration, so with a one-minute
 						// interval the factory runs again at one minute, two minutes and so on, on a
 						// thread-pool thread.
-						IntervalTimer = new Timer(setNewValueTimerCallback, null, IntervalExpiration, IntervalExpiration);
+						IntervalTimer = new Timer(SetNewValue, null, IntervalExpiration, IntervalExpiration);
 						return valueFactoryValue;
 					}
 				}
