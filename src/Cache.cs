@@ -32,19 +32,24 @@ namespace WebCacheHelper
 				// stored value is returned. A named instance built without a factory skips this
 				// and behaves as a plain cache read. The lock lets one of several concurrent first
 				// reads run the factory and start the timer; the others read the stored value.
-				lock (this.IntervalLock)
+				// IsIntervalBased and ValueFactory are set only by the constructors, so other
+				// instances test them without taking the lock.
+				if (IsIntervalBased && ValueFactory != null)
 				{
-					if (IsIntervalBased && IntervalTimer == null && ValueFactory != null)
+					lock (this.IntervalLock)
 					{
-						// The value is stored before the timer starts, so the first tick replaces an
-						// existing entry rather than filling an empty one.
-						T valueFactoryValue = ValueFactory();
-						this.Value = valueFactoryValue;
-						// Due time and period are both IntervalExpiration, so with a one-minute
-						// interval the factory runs again at one minute, two minutes and so on, on a
-						// thread-pool thread.
-						IntervalTimer = new Timer(SetNewValue, null, IntervalExpiration, IntervalExpiration);
-						return valueFactoryValue;
+						if (IntervalTimer == null)
+						{
+							// The value is stored before the timer starts, so the first tick replaces
+							// an existing entry rather than filling an empty one.
+							T valueFactoryValue = ValueFactory();
+							this.Value = valueFactoryValue;
+							// Due time and period are both IntervalExpiration, so with a one-minute
+							// interval the factory runs again at one minute, two minutes and so on, on
+							// a thread-pool thread.
+							IntervalTimer = new Timer(SetNewValue, null, IntervalExpiration, IntervalExpiration);
+							return valueFactoryValue;
+						}
 					}
 				}
 
